@@ -162,11 +162,11 @@ namespace global.helper {
 				return "";
 			}
 			entero = Convert.ToInt64(Math.Truncate(val));
-			// Cents are rounded from the fraction, e.g. 12.5 gives 50 and "DOCE CON 50/100". Cents
-			// below 10 print as one digit, e.g. 3.05 gives "CON 5/100", while zero prints "00".
+			// Cents are rounded from the fraction and printed with two digits, e.g. 12.5 gives
+			// "DOCE CON 50/100" and 3.05 gives "TRES CON 05/100".
 			decimales = Convert.ToInt32(Math.Round((val - entero) * 100, 2));
 			if (decimales > 0) {
-				nletra = " CON " + decimales.ToString() + "/100";
+				nletra = " CON " + decimales.ToString("00") + "/100";
 			} else {
 				nletra = " CON 00/100";
 			}
@@ -226,9 +226,7 @@ namespace global.helper {
 			} else if (value == 1000000) Num2Text = "UN MILLON";
 			else if (value < 2000000) Num2Text = "UN MILLON " + toText(value % 1000000);
 			else if (value < 1000000000000) {
-				// The trailing space after MILLONES plus the joining space gives a double space
-				// when a remainder follows.
-				Num2Text = toText(Math.Truncate(value / 1000000)) + " MILLONES ";
+				Num2Text = toText(Math.Truncate(value / 1000000)) + " MILLONES";
 				if ((value - Math.Truncate(value / 1000000) * 1000000) > 0) Num2Text = Num2Text + " " + toText(value - Math.Truncate(value / 1000000) * 1000000);
 			} else if (value == 1000000000000) Num2Text = "UN BILLON";
 			else if (value < 2000000000000) Num2Text = "UN BILLON " + toText(value - Math.Truncate(value / 1000000000000) * 1000000000000);
