@@ -23,6 +23,7 @@ namespace global.tests
         [InlineData("25000", "VEINTICINCO MIL CON 00/100")]
         [InlineData("2000000", "DOS MILLONES CON 00/100")]
         [InlineData("2000001", "DOS MILLONES UNO CON 00/100")]
+        [InlineData("-12.5", "MENOS DOCE CON 50/100")]
         [InlineData("abc", "")]
         public void ConvertStringFromNumberSpellsTheAmount(string amount, string words)
         {
@@ -71,6 +72,7 @@ namespace global.tests
             var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             {
+                archive.CreateEntry("carpeta/");
                 foreach (string entry in new[] { "uno.txt", "carpeta/dos.xml" })
                     using (var writer = new StreamWriter(archive.CreateEntry(entry).Open()))
                         writer.Write("contenido " + entry);

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using global.helper.XML;
 using Xunit;
 
@@ -55,6 +57,26 @@ namespace global.tests
             var line = Assert.Single((List<Dictionary<string, object>>)xml["conceptos"]);
             Assert.Equal("3", line["cantidad"]);
             Assert.Equal("33.33", line["baseImpuesto"]);
+        }
+
+        [Fact]
+        public void ReadsDotAmountsUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
+            try
+            {
+                var invoice = Helper.Abrir_xml_fte(Data("invoice.xml"), "cac:AccountingCustomerParty");
+                Assert.Equal("20.00", ((List<Dictionary<string, object>>)invoice["conceptos"])[0]["impuesto"]);
+
+                var note = Helper.Abrir_xml_fte(Data("creditnote.xml"), "cac:AccountingSupplierParty");
+                Assert.Equal("100.00", note["base_fact"]);
+                Assert.Equal("CIENTO DIECIOCHO CON 00/100", global.helper.Utils.ConvertStringFromNumber(note["monto_fact"].ToString()));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using System.Web;
 using System.ComponentModel;
 using System.Text;
 using System.IO.Compression;
+using System.Globalization;
 
 
 namespace global.helper {
@@ -147,8 +148,9 @@ namespace global.helper {
       }
 
       /// <summary>
-      /// Formats an amount for invoices as words plus cents over 100. Unparseable input gives an
-      /// empty string, not an exception.
+      /// Formats an amount for invoices as words plus cents over 100, reading it with a dot as the
+      /// decimal separator as UBL documents write it; a negative amount starts with "MENOS".
+      /// Unparseable input gives an empty string, not an exception.
       /// </summary>
       public static string ConvertStringFromNumber(string numero) {
          string descripcion;
@@ -157,20 +159,20 @@ namespace global.helper {
 			int decimales;
          double val;
 			try {
-				val = Convert.ToDouble(numero);
+				val = Convert.ToDouble(numero, CultureInfo.InvariantCulture);
 			} catch {
 				return "";
 			}
-			entero = Convert.ToInt64(Math.Truncate(val));
+			entero = Convert.ToInt64(Math.Truncate(Math.Abs(val)));
 			// Cents are rounded from the fraction and printed with two digits, e.g. 12.5 gives
 			// "DOCE CON 50/100" and 3.05 gives "TRES CON 05/100".
-			decimales = Convert.ToInt32(Math.Round((val - entero) * 100, 2));
+			decimales = Convert.ToInt32(Math.Round((Math.Abs(val) - entero) * 100, 2));
 			if (decimales > 0) {
 				nletra = " CON " + decimales.ToString("00") + "/100";
 			} else {
 				nletra = " CON 00/100";
 			}
-			descripcion = toText(Convert.ToDouble(entero)) + nletra;
+			descripcion = (val < 0 ? "MENOS " : "") + toText(Convert.ToDouble(entero)) + nletra;
          return descripcion;
       }
 
@@ -261,8 +263,9 @@ namespace global.helper {
       }
 
       /// <summary>
-      /// Extracts every entry flat into one Extract folder by entry name only. Entries with the
-      /// same name in different folders overwrite each other, and existing files are deleted first.
+      /// Extracts every file entry flat into one Extract folder by entry name only; folder entries
+      /// are skipped. Entries with the same name in different folders overwrite each other, and
+      /// existing files are deleted first.
       /// </summary>
       public static List<string> GetFilesFromZip(MemoryStream dataZip) {
          String pathLog = AppDomain.CurrentDomain.BaseDirectory + "\\Extract";
@@ -276,6 +279,7 @@ namespace global.helper {
             ZipArchiveEntry entry = null;
             foreach (var elem in archive.Entries) {
                entry = elem;
+               if (entry.Name.Length == 0) continue;
                var pathDefine = pathLog + "\\" + entry.Name;
                if (File.Exists(pathDefine))
                   File.Delete(pathDefine);

@@ -3,6 +3,7 @@ using System.Xml;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
+using System.Globalization;
 using System.Web;
 using Newtonsoft.Json;
 
@@ -28,14 +29,14 @@ namespace global.helper.XML {
                   break;
                }else if(mode_search=="Suma"){
                   // A non-numeric value in "Suma" mode throws.
-                  listNodeSum.Add(Convert.ToDecimal(node.InnerText));
+                  listNodeSum.Add(Convert.ToDecimal(node.InnerText, CultureInfo.InvariantCulture));
                }
             }else if(node.ChildNodes.Count>0){
                search_text = Search_node(node.ChildNodes, search, parent + node.Name + "/", "", mode_search);
                if (mode_search == "Default" && search_text.Length > 0) {
                   break;
                }else if(mode_search == "Suma" && search_text.Length > 0) {
-                  listNodeSum.Add(Convert.ToDecimal(search_text));
+                  listNodeSum.Add(Convert.ToDecimal(search_text, CultureInfo.InvariantCulture));
                   search_text = "";
                }
             }
@@ -44,9 +45,9 @@ namespace global.helper.XML {
          if (listNodeSum.Count>0) {
             decimal sum = listNodeSum.Sum(x => x);
             if (search_text.Length > 0) {
-               sum += Convert.ToDecimal(search_text);
+               sum += Convert.ToDecimal(search_text, CultureInfo.InvariantCulture);
             }
-            search_text = sum.ToString();      
+            search_text = sum.ToString(CultureInfo.InvariantCulture);      
          }
 
          // The default only applies when nothing matched, so an existing element with empty text
@@ -108,10 +109,10 @@ namespace global.helper.XML {
             } else {
                dataXml.Add("igv_fact", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:TaxTotal/cbc:TaxAmount", "", "0", "Default"));
                dataXml.Add("monto_fact", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:LegalMonetaryTotal/cbc:PayableAmount", "", "0", "Default"));
-               double precix = Convert.ToDouble(dataXml["monto_fact"]);
-               double igvx = Convert.ToDouble(dataXml["igv_fact"]);
+               double precix = Convert.ToDouble(dataXml["monto_fact"], CultureInfo.InvariantCulture);
+               double igvx = Convert.ToDouble(dataXml["igv_fact"], CultureInfo.InvariantCulture);
                double basefact = precix - igvx;
-               dataXml.Add("base_fact", basefact.ToString("0.00"));
+               dataXml.Add("base_fact", basefact.ToString("0.00", CultureInfo.InvariantCulture));
                dataXml.Add("ruc_supplier", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:AccountingSupplierParty/cbc:CustomerAssignedAccountID", "", "", "Default"));
                dataXml.Add("ruc_customer", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:AccountingCustomerParty/cbc:CustomerAssignedAccountID", "", "", "Default"));
                dataXml.Add("nombre_supplier", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:AccountingSupplierParty/cac:Party/cac:PartyLegalEntity/cbc:RegistrationName", "", "", "Default"));
