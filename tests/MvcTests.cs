@@ -92,7 +92,7 @@ namespace global.tests
         {
             var anonymous = Executing(new HomeController(), "Index", session: new Session());
             new SessionCheck().OnActionExecuting(anonymous);
-            Assert.Equal("/Cuenta/Login", Assert.IsType<RedirectResult>(anonymous.Result).Url);
+            Assert.Equal("~/Cuenta/Login", Assert.IsType<RedirectResult>(anonymous.Result).Url);
 
             var loginPage = Executing(new CuentaController(), "Login", session: new Session());
             new SessionCheck().OnActionExecuting(loginPage);
@@ -102,7 +102,7 @@ namespace global.tests
             loggedIn["SESSION_ID"] = "42";
             var login = Executing(new CuentaController(), "Login", session: loggedIn);
             new SessionCheck().OnActionExecuting(login);
-            Assert.Equal("/Home/ElijeModulo", Assert.IsType<RedirectResult>(login.Result).Url);
+            Assert.Equal("~/Home/ElijeModulo", Assert.IsType<RedirectResult>(login.Result).Url);
 
             var noSession = Executing(new HomeController(), "Index");
             new SessionCheck().OnActionExecuting(noSession);

@@ -151,6 +151,8 @@ namespace @global.helper.Api
                     // body would be truncated.
                     compressedStream.Dispose();
                 }
+                // Passes on a failed copy, so the response does not end as a success.
+                tsk.GetAwaiter().GetResult();
             });
         }
     }

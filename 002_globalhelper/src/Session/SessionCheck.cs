@@ -25,10 +25,10 @@ namespace global.helper.Session {
          filterContext.Controller.ViewBag.basePath = baseUrl;
 
          if ( session!=null && session["SESSION_ID"] == null && !(controllerName == "Cuenta" && actionName == "Login") ) {
-            filterContext.Result = new RedirectResult("/Cuenta/Login");
+            filterContext.Result = new RedirectResult("~/Cuenta/Login");
          }
          if(controllerName =="Cuenta" && actionName == "Login" && session!=null && session["SESSION_ID"] != null) {
-            filterContext.Result = new RedirectResult("/Home/ElijeModulo");
+            filterContext.Result = new RedirectResult("~/Home/ElijeModulo");
          }
       }
    }
