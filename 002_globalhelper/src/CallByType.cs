@@ -1,4 +1,4 @@
-namespace @global.helper {
+namespace global.helper {
 	/// <summary>
 	/// Kinds of member call: read, let-assign, method call, or set-assign.
 	/// </summary>

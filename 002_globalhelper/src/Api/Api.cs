@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http.Filters;
 
-namespace @global.helper.Api
+namespace global.helper.Api
 {
     /// <summary>
     /// Always answers 400 Bad Request with the collected errors serialized as a JSON array.
@@ -58,10 +58,10 @@ namespace @global.helper.Api
 		    // Any exception in here, such as First() on a request with no Accept-Encoding header,
 		    // is swallowed and the response goes out uncompressed.
 		    try {       
-                var a = context.Response.RequestMessage.Headers.AcceptEncoding;
-                var r = context.Response.RequestMessage.Headers.AcceptEncoding.First();
+                var acceptEncoding = context.Response.RequestMessage.Headers.AcceptEncoding;
+                var firstEncoding = acceptEncoding.First();
 
-                string encodingType = r.Value;
+                string encodingType = firstEncoding.Value;
 
                 //no need to encode an attachment probably more encoded than a plain js file
                 if (context.Response.Content != null) {
@@ -78,16 +78,16 @@ namespace @global.helper.Api
                 }
                 // Only the first listed encoding decides whether to compress at all; quality
                 // values are not weighed.
-                if (!r.Value.Equals("gzip", StringComparison.InvariantCultureIgnoreCase) 
-                    && !r.Value.Equals("deflate", StringComparison.InvariantCultureIgnoreCase))
+                if (!firstEncoding.Value.Equals("gzip", StringComparison.InvariantCultureIgnoreCase) 
+                    && !firstEncoding.Value.Equals("deflate", StringComparison.InvariantCultureIgnoreCase))
                 {
                     return;
                 }
                 // Once compression is allowed, deflate wins over gzip when the client lists both,
                 // since it is checked last.
-                if ((a.Contains(new StringWithQualityHeaderValue("gzip") )))
+                if ((acceptEncoding.Contains(new StringWithQualityHeaderValue("gzip") )))
                     encodingType= "gzip"; 
-                if ((a.Contains(new StringWithQualityHeaderValue("deflate"))))
+                if ((acceptEncoding.Contains(new StringWithQualityHeaderValue("deflate"))))
                     encodingType = "deflate";
 
                 context.Response.Content = new CompressedContent(context.Response.Content, encodingType, false);
