@@ -31,11 +31,11 @@ namespace global.helper {
             TypeConverter tc = TypeDescriptor.GetConverter(type);
             if (tc != null) {
                try {
-                  var val = tc.ConvertFromString(str_eval);
+                  tc.ConvertFromString(str_eval);
                   dataType = type;
                   break;
                }
-               catch (Exception ex) { }
+               catch { }
             } 
          }
          return dataType;
@@ -74,8 +74,7 @@ namespace global.helper {
          // Needs a live HttpContext. Both sides are lowercased so the physical application root is
          // stripped regardless of case, then backslashes become URL slashes.
          string pathDomain = HttpContext.Current.Server.MapPath(HttpContext.Current.Request.ApplicationPath).ToLower();
-         string _filePath2 = string.Format("{0}", _filePath.ToLower().Replace(pathDomain,"").Replace("\\","/"));
-         return _filePath2;
+         return _filePath.ToLower().Replace(pathDomain,"").Replace("\\","/");
       }
       
       public enum CallByType{
@@ -172,7 +171,7 @@ namespace global.helper {
 			} else {
 				nletra = " CON 00/100";
 			}
-			descripcion = (val < 0 ? "MENOS " : "") + toText(Convert.ToDouble(entero)) + nletra;
+			descripcion = (val < 0 ? "MENOS " : "") + toText(entero) + nletra;
          return descripcion;
       }
 
@@ -268,19 +267,17 @@ namespace global.helper {
       /// existing files are deleted first.
       /// </summary>
       public static List<string> GetFilesFromZip(MemoryStream dataZip) {
-         String pathLog = AppDomain.CurrentDomain.BaseDirectory + "\\Extract";
-         if (!Directory.Exists(pathLog)) {
-            Directory.CreateDirectory(pathLog);
+         String pathExtract = AppDomain.CurrentDomain.BaseDirectory + "\\Extract";
+         if (!Directory.Exists(pathExtract)) {
+            Directory.CreateDirectory(pathExtract);
          }
          List<string> lstFiles = new List<string>();
          // Copies the buffer so the caller's stream stays open when the archive disposes its own.
          var stream = new MemoryStream(dataZip.ToArray());
          using (var archive = new ZipArchive(stream, ZipArchiveMode.Read, leaveOpen: false)) {
-            ZipArchiveEntry entry = null;
-            foreach (var elem in archive.Entries) {
-               entry = elem;
+            foreach (var entry in archive.Entries) {
                if (entry.Name.Length == 0) continue;
-               var pathDefine = pathLog + "\\" + entry.Name;
+               var pathDefine = pathExtract + "\\" + entry.Name;
                if (File.Exists(pathDefine))
                   File.Delete(pathDefine);
                entry.ExtractToFile(pathDefine);
