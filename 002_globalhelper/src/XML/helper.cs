@@ -43,7 +43,7 @@ namespace global.helper.XML {
          }
 
          if (listNodeSum.Count>0) {
-            decimal sum = listNodeSum.Sum(x => x);
+            decimal sum = listNodeSum.Sum();
             if (search_text.Length > 0) {
                sum += Convert.ToDecimal(search_text, CultureInfo.InvariantCulture);
             }
@@ -109,9 +109,9 @@ namespace global.helper.XML {
             } else {
                dataXml.Add("igv_fact", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:TaxTotal/cbc:TaxAmount", "", "0", "Default"));
                dataXml.Add("monto_fact", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:LegalMonetaryTotal/cbc:PayableAmount", "", "0", "Default"));
-               double precix = Convert.ToDouble(dataXml["monto_fact"], CultureInfo.InvariantCulture);
-               double igvx = Convert.ToDouble(dataXml["igv_fact"], CultureInfo.InvariantCulture);
-               double basefact = precix - igvx;
+               double montofact = Convert.ToDouble(dataXml["monto_fact"], CultureInfo.InvariantCulture);
+               double igvfact = Convert.ToDouble(dataXml["igv_fact"], CultureInfo.InvariantCulture);
+               double basefact = montofact - igvfact;
                dataXml.Add("base_fact", basefact.ToString("0.00", CultureInfo.InvariantCulture));
                dataXml.Add("ruc_supplier", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:AccountingSupplierParty/cbc:CustomerAssignedAccountID", "", "", "Default"));
                dataXml.Add("ruc_customer", Search_node(xmlDocument.DocumentElement.ChildNodes, "cac:AccountingCustomerParty/cbc:CustomerAssignedAccountID", "", "", "Default"));
