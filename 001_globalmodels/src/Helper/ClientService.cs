@@ -66,7 +66,7 @@ namespace global.models.Helper
                 {
                     if (apiService.Length == 0)
                     {
-                        apiService = ConfigurationManager.AppSettings["serviceApi"].ToString();
+                        apiService = ConfigurationManager.AppSettings["serviceApi"];
                     }
                 }
                 // A new HttpClient is created on each call and never disposed.
@@ -108,13 +108,10 @@ namespace global.models.Helper
                 connectTo = connectTo
             };
             Models.ClientRequest.Petition _petition = new Models.ClientRequest.Petition();
-            ResultConnect _resultConnect = new ResultConnect();
-
-            _petition = new Models.ClientRequest.Petition();
             _petition.add_item("script", queryName);
             if (queryParams != null) _petition.add_item(queryParams);
             _request.petitions.Add(_petition);
-            _resultConnect = await GetDataFromService(_request, apiService);
+            ResultConnect _resultConnect = await GetDataFromService(_request, apiService);
 
             // No errors is read as a reply holding at least one response; an empty list would
             // throw here, and that exception is not caught.
@@ -226,7 +223,7 @@ namespace global.models.Helper
                 // When serviceFiles is configured it always replaces the apiService argument.
                 if (ConfigurationManager.AppSettings.AllKeys.Contains("serviceFiles"))
                 {
-                    apiService = ConfigurationManager.AppSettings["serviceFiles"].ToString();
+                    apiService = ConfigurationManager.AppSettings["serviceFiles"];
                 }
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(apiService + "/");
